@@ -32,8 +32,9 @@ namespace Koran {
       // A URL without a query is treated as the registration page.
       if(url.Contains("?")) {
         Uri uri = new Uri(url);
-        // The query is the text after the first '?' in the decoded last path segment.
-        string strQuery = HttpUtility.UrlDecode(uri.Segments[uri.Segments.Length - 1]).Split('?')[1];
+        // The query is the text after the first '?' in the decoded last path segment, or the URI's
+        // own query where it is kept apart from the path.
+        string strQuery = HttpUtility.UrlDecode(uri.Segments[uri.Segments.Length - 1] + uri.Query).Split('?')[1];
         helper = new QueryHelper(strQuery);
       } else {
         RegFormActive = RegForm = true;

@@ -1,0 +1,10 @@
+namespace Koran
+{
+	public enum BookmarkAction
+	{
+		AddLink,
+		AddGroup,
+		EditLink,
+		EditGroup
+	}
+}

@@ -1,0 +1,9 @@
+namespace Koran
+{
+	public enum FontSizeID
+	{
+		Small,
+		Medium,
+		Large
+	}
+}

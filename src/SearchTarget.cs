@@ -1,0 +1,11 @@
+namespace Koran
+{
+	public enum SearchTarget
+	{
+		Quran,
+		QuranComments,
+		Hadiths,
+		HadithsComments,
+		All
+	}
+}
