@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 
 namespace Koran
@@ -27,6 +29,17 @@ namespace Koran
 			{
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// Открывает файл или ссылку программой системы. Mono здесь сам документы не открывает:
+		/// это делает xdg-open.
+		/// </summary>
+		public static Process ShellExecute(ProcessStartInfo psi)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+				psi = new ProcessStartInfo("xdg-open", "\"" + psi.FileName + "\"");
+			return Process.Start(psi);
 		}
 	}
 }

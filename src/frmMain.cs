@@ -262,7 +262,7 @@ namespace Koran
             if (FocusId != "")
             {
                 HtmlElement elem = browser.Document.GetElementById(FocusId);
-                if (elem != null) elem.Focus();
+                if (elem != null) elem.InvokeMember("focus");
                 FocusId = "";
             }
             e.ReturnValue = false; // block default element processing
@@ -582,7 +582,7 @@ namespace Koran
 
 		private void main_GotFocus(object sender, HtmlElementEventArgs e)
 		{
-			browser.Document.GetElementById("tdMainTop").Focus();
+			browser.Document.GetElementById("tdMainTop").InvokeMember("focus");
 		}
 		
 		private void InitHead()
@@ -741,7 +741,7 @@ namespace Koran
                 // открыть ссылку во внешнем браузере
                 try
                 {
-                    System.Diagnostics.Process.Start(e.Url.ToString());
+                    WinApi.ShellExecute(new System.Diagnostics.ProcessStartInfo(e.Url.ToString()));
                 }
                 catch
                 {
@@ -1286,7 +1286,7 @@ namespace Koran
 			string new_path = dlg.SelectedPath;
 			// The files always go into a folder named Koran. For example, "D:\Media" becomes
 			// "D:\Media\Koran", while "D:\koran" is kept as is.
-			if (!new_path.ToLower().EndsWith("\\koran"))
+			if (!new_path.ToLower().EndsWith(Path.DirectorySeparatorChar + "koran"))
 				new_path = Path.Combine(new_path, "Koran");
 			
 			// если новый путь остается без изменений - выйти
@@ -1608,7 +1608,7 @@ namespace Koran
 					
 					try
 					{
-						System.Diagnostics.Process.Start(psi);
+						WinApi.ShellExecute(psi);
 						success = true;
 					}
 					catch
@@ -1768,7 +1768,7 @@ namespace Koran
 			if (sterm.Length == 0)
 			{
 				MessageBox.Show("Напечатайте слова, которые вы хотите найти", "Поиск", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-				sterm_elem.Focus();
+				sterm_elem.InvokeMember("focus");
 				return;
 			}
 
@@ -1976,9 +1976,9 @@ namespace Koran
 		private void frmMain_Activated(object sender, EventArgs e)
 		{
 			if (Active_mainItemId == "mainItemSearch")
-				browser.Document.GetElementById("txtSearchTerm").Focus();
+				browser.Document.GetElementById("txtSearchTerm").InvokeMember("focus");
 			else
-				browser.Document.GetElementById("tdMainData").Focus();
+				browser.Document.GetElementById("tdMainData").InvokeMember("focus");
 		}
 		
 		private void frmMain_FormClosing(object sender, FormClosingEventArgs e)

@@ -169,7 +169,7 @@ namespace Koran {
       } else if(uriName == "/") {
         e.Cancel = true;
         try {
-          System.Diagnostics.Process.Start(e.Url.ToString());
+          WinApi.ShellExecute(new System.Diagnostics.ProcessStartInfo(e.Url.ToString()));
         } catch {
         }
       }

@@ -28,7 +28,6 @@ namespace Mono.WebKit
 			return doc.DocumentNode;
 		}
 
-		internal HtmlNode Root { get { return Html; } }
 		internal Window Window { get { return window; } }
 
 		internal Element Wrap(HtmlNode node)

@@ -70,7 +70,7 @@ namespace Mono.WebKit
 		void Check()
 		{
 			if (Is("input", "radio"))
-				foreach (HtmlNode radio in Doc.Root.Descendants("input"))
+				foreach (HtmlNode radio in Doc.Html.Descendants("input"))
 					if (radio.GetAttributeValue("name", null) == Html.GetAttributeValue("name", ""))
 						radio.Attributes.Remove("checked");
 			Html.SetAttributeValue("checked", "checked");

@@ -71,8 +71,9 @@ namespace Mono.WebKit
 		public bool Back() { return false; }
 		public bool Forward() { return false; }
 		public void Home() { }
-		public void Reload() { }
-		public void Reload(ReloadOption option) { }
+		// Mono runs Refresh while a modal dialog is up (it clears documentReady, then reloads): the page stays.
+		public void Reload() { documentReady.SetValue(control, true); }
+		public void Reload(ReloadOption option) { Reload(); }
 		public void Stop() { }
 		public void Go(int offset) { }
 		public void Go(int offset, bool relative) { }

@@ -32,12 +32,10 @@ namespace Mono.WebKit
 			if (!host.Navigating(new Uri(UriOf(location)), name))
 				return;
 			string file = location.Split('?')[0];
-			int escaped = file.IndexOf("%3F", StringComparison.OrdinalIgnoreCase);
-			if (escaped >= 0) file = file.Substring(0, escaped);
 			Document doc = new Document(this, location, file.StartsWith("/") && File.Exists(file) ? File.ReadAllText(file) : Empty);
 			Doc = doc;
 			if (parent == null) host.TopChanged();
-			doc.LoadFrames(doc.Root);
+			doc.LoadFrames(doc.Html);
 			if (Doc == doc) host.Finished(UriOf(location));
 		}
 
@@ -55,7 +53,7 @@ namespace Mono.WebKit
 		public IDocument Document { get { return Doc; } }
 		public IWindowCollection Frames
 		{
-			get { return new Nodes(Doc.Root.Descendants("iframe").Select(n => Doc.Wrap(n).Frame).Where(f => f != null)); }
+			get { return new Nodes(Doc.Html.Descendants("iframe").Select(n => Doc.Wrap(n).Frame).Where(f => f != null)); }
 		}
 		public IWindow Parent { get { return parent; } }
 		public IWindow Top { get { return parent == null ? this : parent.Top; } }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -31,10 +32,22 @@ namespace Koran.Tests
 			return Start();
 		}
 
+		static List<System.Windows.Forms.Timer> timers = new List<System.Windows.Forms.Timer>();
+
 		public static frmMain Start()
 		{
+			// answers that a failed test left unused don't reach the next one
+			foreach (System.Windows.Forms.Timer timer in timers)
+				timer.Dispose();
+			timers.Clear();
+			// Popups are closed, so that they leave the list of open popups; the main window is
+			// only disposed, since closing it ends the program.
 			foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+			{
+				if (form is frmPopup)
+					form.Close();
 				form.Dispose();
+			}
 			frmMain main = new frmMain();
 			main.Show();
 			Pump();
@@ -71,6 +84,57 @@ namespace Koran.Tests
 		{
 			form.Element(id).RaiseEvent("onclick");
 			Pump();
+		}
+
+		/// <summary>
+		/// Answers the next modal dialogs in turn from a WinForms timer, as a user would: each answer gets
+		/// the dialog's form once it is shown.
+		/// </summary>
+		public static void Answer(params Action<Form>[] answers)
+		{
+			Queue<Action<Form>> queue = new Queue<Action<Form>>(answers);
+			Form last = null;
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timers.Add(timer);
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+				if (dialog == null || dialog == last)
+					return;
+				last = dialog;
+				queue.Dequeue()(dialog);
+				if (queue.Count == 0)
+					timer.Dispose();
+			};
+			timer.Start();
+		}
+
+		/// <summary>An answer that presses the dialog's button with this text.</summary>
+		public static Action<Form> Press(string text)
+		{
+			return delegate(Form dialog) { Buttons(dialog).First(b => b.Text == text).PerformClick(); };
+		}
+
+		/// <summary>An answer that notes a message box's text, then presses its button.</summary>
+		public static Action<Form> Press(string text, List<string> messages)
+		{
+			return delegate(Form dialog)
+			{
+				messages.Add((string)dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog));
+				Press(text)(dialog);
+			};
+		}
+
+		static IEnumerable<Button> Buttons(Control control)
+		{
+			foreach (Control child in control.Controls)
+			{
+				if (child is Button)
+					yield return (Button)child;
+				foreach (Button button in Buttons(child))
+					yield return button;
+			}
 		}
 
 		public static void MenuItem(this frmMain main, string id)
