@@ -148,7 +148,6 @@ namespace Koran
 			//
 			// buttonOK
 			//
-			this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonOK.Location = new System.Drawing.Point(91, 181);
 			this.buttonOK.Name = "buttonOK";
 			this.buttonOK.Size = new System.Drawing.Size(100, 25);
@@ -462,8 +461,8 @@ namespace Koran
 		/// </summary>
 		private void frmBookmarkDialog_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			// buttonOK has DialogResult.OK, so the form closes after Click unless the OK handler
-			// sets CancelClose. The flag is reset so that a later Cancel still closes the form.
+			// The OK handler closes the form by setting DialogResult at its end (Mono raises
+			// FormClosing as soon as DialogResult is set), so a name that exists keeps it open.
 			e.Cancel = CancelClose;
 			CancelClose = false;
 		}
@@ -587,7 +586,6 @@ namespace Koran
 			{
 				MessageBox.Show(ErrorAlreadyExist, ErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				textName.Select();
-				CancelClose = true;
 				return;
 			}
 
@@ -624,6 +622,7 @@ namespace Koran
 
 				Bookmarks.SaveBookmarks(HotNode);
 			}
+			DialogResult = DialogResult.OK;
 		}
 	}
 }

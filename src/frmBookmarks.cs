@@ -1128,9 +1128,9 @@ namespace Koran
                 }
             }
 
-            // TreeNodeCollection.Remove detaches the node from whichever parent holds it, so
-            // calling it on the top-level collection works for nested nodes too.
-            tree.Nodes.Remove(node);
+            // TreeNode.Remove detaches the node from whichever parent holds it (Mono's
+            // TreeNodeCollection.Remove only finds its own children).
+            node.Remove();
 
             int pos = 0;
             if (target == nodeOver.Parent)
@@ -1163,7 +1163,14 @@ namespace Koran
         void Menu_Opening(object sender, CancelEventArgs e)
         {
             ContextMenuStrip menu = (ContextMenuStrip)sender;
-            TreeView tree = (TreeView)menu.SourceControl;
+            TreeView tree = Tree;
+
+            // Mono leaves SourceControl unset for a node's menu and shows it before
+            // NodeMouseClick, so the node under the mouse is taken here.
+            Point point = tree.PointToClient(Cursor.Position);
+            TreeNode node = tree.GetNodeAt(point);
+            if (tree.Tag == null && node != null && node.Bounds.Contains(point))
+                tree.Tag = node;
 
             // Cancel when no node was right-clicked on its text.
             if (tree.Tag == null)
@@ -1178,7 +1185,7 @@ namespace Koran
                 ContextMenuStrip menu = (ContextMenuStrip)sender;
                 ToolStripItem item = menu.GetItemAt(e.X, e.Y);
 
-                TreeView tree = (TreeView)menu.SourceControl as TreeView;
+                TreeView tree = Tree;
                 TreeNode node = (TreeNode)tree.Tag;
 
                 // menu.Tag must be set before Close. Close raises Menu_Closing synchronously, and
@@ -1230,7 +1237,7 @@ namespace Koran
                                         // node has no parent, GetRoot would return the node
                                         // itself, and the save would end in an error message.
                                         TreeNode root = GetRoot(node);
-                                        tree.Nodes.Remove(node);
+                                        node.Remove();
                                         SaveBookmarks(root);
                                     }
                                 }
@@ -1257,7 +1264,7 @@ namespace Koran
                                         // The root is taken before removal, for the same reason as
                                         // with group deletion.
                                         TreeNode root = GetRoot(node);
-                                        tree.Nodes.Remove(node);
+                                        node.Remove();
                                         SaveBookmarks(root);
                                     }
                                 }
@@ -1278,7 +1285,7 @@ namespace Koran
         void Menu_Closing(object sender, ToolStripDropDownClosingEventArgs e)
         {
             ContextMenuStrip menu = (ContextMenuStrip)sender;
-            TreeView tree = (TreeView)menu.SourceControl;
+            TreeView tree = Tree;
 
             // A set menu.Tag means an item was clicked. It is consumed here, and tree.Tag is left
             // for Menu_MouseClick to clear. Any other close leaves nothing pending, so the
