@@ -1013,7 +1013,8 @@ namespace Koran
             TreeView tree = (TreeView)sender;
             TreeNode tag = (TreeNode)tree.Tag;
             Point point = tree.PointToClient(new Point(e.X, e.Y));
-            TreeNode node = tree.GetNodeAt(point);
+            // Data dragged in from another program leaves tree.Tag null and finds no target.
+            TreeNode node = tag != null ? tree.GetNodeAt(point) : null;
 
             if (node != null)
             {

@@ -640,6 +640,7 @@ namespace Koran
                     Active_listItemId = id;
                     HtmlElement new_elem = browser.Document.GetElementById(Active_listItemId);
                     if (new_elem != null) new_elem.SetAttribute("className", "listActiveItem"); // make active
+                    else return true; // the list holds no such item
 
                     // ensure item is visible in list
                     int elem_offset = new_elem.OffsetRectangle.Y - elem.ScrollRectangle.Y;
@@ -711,6 +712,7 @@ namespace Koran
 				
                 // успешная инициализация основного окна программы
                 Ready = true;
+                if (Visible) frmMain_VisibleChanged(this, EventArgs.Empty);
             }
         }
 
@@ -1577,9 +1579,13 @@ namespace Koran
 				try
 				{
 					// A click on the same ayat reuses the existing Audio object and plays it
-					// again. A different name creates a new object with its own Ending handler.
+					// again. A different name disposes the old one and creates a new object with its
+					// own Ending handler.
 					if (Active_SoundName != sndName)
 					{
+						if (Active_Audio != null)
+							Active_Audio.Dispose();
+						Active_Audio = null; // a failed constructor leaves no disposed object behind
 						Active_Audio = new Microsoft.DirectX.AudioVideoPlayback.Audio(path, false);
 						Active_Audio.Ending += new EventHandler(Audio_Ending);
 						Active_SoundName = sndName;
@@ -1793,8 +1799,9 @@ namespace Koran
 			{
                 SearchHelper.Search(browser);
 			}
-			catch
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message, "Поиск", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 			
 			// задержать выполнение минимум на указанное время
@@ -1964,10 +1971,10 @@ namespace Koran
  		private void frmMain_VisibleChanged(object sender, EventArgs e)
 		{
 			// отобразить окно закладок, если оно было открыто при прошлом запуске
-			if (ShowBookmarks)
+			if (ShowBookmarks && Ready)
 			{
 				// Cleared first so the bookmarks window is reopened only once, however often
-				// visibility changes.
+				// visibility changes. A window shown before main.html is ready waits for it.
 				ShowBookmarks = false;
 				mainButton_Use("mainButtonBookmarks");
 			}
@@ -1975,6 +1982,7 @@ namespace Koran
 		
 		private void frmMain_Activated(object sender, EventArgs e)
 		{
+			if (!Ready) return;
 			if (Active_mainItemId == "mainItemSearch")
 				browser.Document.GetElementById("txtSearchTerm").InvokeMember("focus");
 			else

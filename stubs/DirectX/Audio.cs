@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace Microsoft.DirectX.AudioVideoPlayback
 {
-	public class Audio
+	public class Audio : IDisposable
 	{
 		private Timer timer = new Timer();
 
@@ -33,6 +33,11 @@ namespace Microsoft.DirectX.AudioVideoPlayback
 		public void Stop()
 		{
 			timer.Stop();
+		}
+
+		public void Dispose()
+		{
+			timer.Dispose();
 		}
 
 		private void timer_Tick(object sender, EventArgs e)

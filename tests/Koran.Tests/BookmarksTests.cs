@@ -134,6 +134,13 @@ namespace Koran.Tests
 			typeof(frmBookmarks).GetField("nodeOver", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bm, quran.Nodes[0]);
 			Call(bm, "Tree_DragDrop", bm.GetTree(), new DragEventArgs(new DataObject(ayat), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
 			Assert.Equal("Сура 2, стих 3,Вторая", Names(quran.Nodes[0]));
+			bm.GetTree().Tag = null;
+
+			// Text dragged in from another program is refused over a node.
+			var point = bm.GetTree().PointToScreen(new System.Drawing.Point(quran.Bounds.X + 2, quran.Bounds.Y + 2));
+			var text = new DragEventArgs(new DataObject(DataFormats.Text, "вода"), 0, point.X, point.Y, DragDropEffects.Copy, DragDropEffects.Copy);
+			Call(bm, "Tree_DragOver", bm.GetTree(), text);
+			Assert.Equal(DragDropEffects.None, text.Effect);
 
 			// Export, delete after the question, import the export back.
 			string export = Home("export.xml");
