@@ -25,9 +25,7 @@ namespace Koran.Tests
 		static void Mark(Form form, string href, params Action<Form>[] answers)
 		{
 			Program.Answer(answers.Length > 0 ? answers : new[] { Program.Press("OK") });
-			Program.Browser(form).Document.GetElementsByTagName("a").Cast<HtmlElement>()
-				.First(a => a.GetAttribute("href") == "bookmarks.xml%3F" + href).RaiseEvent("onclick");
-			Program.Pump();
+			Program.ClickLink(Program.Browser(form).Document, "bookmarks.xml%3F" + href);
 		}
 
 		/// <summary>Clicks the node's text with the mouse button whose messages (Win32 WM_*BUTTONDOWN, UP) are given.</summary>

@@ -14,8 +14,7 @@ namespace Koran.Tests
 
 		static void Link(frmMain main, string href)
 		{
-			Frame(main).GetElementsByTagName("a").Cast<HtmlElement>().First(a => a.GetAttribute("href") == href).RaiseEvent("onclick");
-			Program.Pump();
+			Program.ClickLink(Frame(main), href);
 		}
 
 		static frmPopup[] Popups()

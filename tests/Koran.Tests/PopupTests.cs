@@ -36,9 +36,7 @@ namespace Koran.Tests
 
 		static void ClickLink(Form form, string href)
 		{
-			Program.Browser(form).Document.GetElementsByTagName("a").Cast<HtmlElement>()
-				.First(a => a.GetAttribute("href") == href).RaiseEvent("onclick");
-			Program.Pump();
+			Program.ClickLink(Program.Browser(form).Document, href);
 		}
 
 		[Fact]

@@ -80,6 +80,13 @@ namespace Koran.Tests
 			Pump();
 		}
 
+		/// <summary>Clicks the document's anchor with this href.</summary>
+		public static void ClickLink(HtmlDocument document, string href)
+		{
+			document.GetElementsByTagName("a").Cast<HtmlElement>().First(a => a.GetAttribute("href") == href).RaiseEvent("onclick");
+			Pump();
+		}
+
 		public static void Click(this Form form, string id)
 		{
 			form.Element(id).RaiseEvent("onclick");
