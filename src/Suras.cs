@@ -61,7 +61,7 @@ namespace Koran
             Regex ayatBookmarkRegex = new Regex( @"(<sura>)([0-9]+)(</sura>[\s]*<ayat>)([0-9]+)(</ayat>[\s]*<number>)([0-9]+)[\s]*",
                 RegexOptions.Compiled );
             Regex commentRegex = new Regex( @"\[COMMENT_(0*([0-9]+[a-z]?))\]", RegexOptions.Compiled );
-            Regex jushzbRegex = new Regex( @"\[JUZ_([0-9]+),HIZB_([0-9]+)\]", RegexOptions.Compiled );
+            Regex juzHizbRegex = new Regex( @"\[JUZ_([0-9]+),HIZB_([0-9]+)\]", RegexOptions.Compiled );
             Regex hizbRegex = new Regex( @"\[HIZB_([0-9]+)\]", RegexOptions.Compiled );
             Regex rubRegex = new Regex( @"\[RUB([0-9]+)_([0-9]+)\]", RegexOptions.Compiled );
             Regex spacesRegex = new Regex( @"[ ]+\\[ ]+", RegexOptions.Compiled );
@@ -150,7 +150,7 @@ namespace Koran
             // Walks the serialized ayat XML once; m is the scan position in outputx, m0 is the
             // matching position in sb, which grows by each inserted link, so inserts land at the
             // right offset.
-            int m0 = 0, m1, m2, n;
+            int m0 = 0, m1, n;
             while( ( m1 = outputx.IndexOf( "<ayat>", m ) ) != -1 )
             {
                 m1 += 6;
@@ -166,7 +166,7 @@ namespace Koran
                         j = j * 10 + ( outputx[m1 + n] - '0' );
                         // Maps each ASCII digit to the Arabic-Indic digit with the same value, so
                         // ayat 12 is shown as "١٢".
-                        aidc[n] = (char)( (int)outputx[m1 + n] - '0' + (int)'\u0660' );
+                        aidc[n] = (char)( outputx[m1 + n] - '0' + '\u0660' );
                     }
                 }
                 m1 = m1 + n;
@@ -193,12 +193,12 @@ namespace Koran
 
                     // Audio file names are the sura and ayat padded to three digits, e.g. sura 2,
                     // ayat 5 gives "002_005.mp3".
-                    string aid_ = int.Parse( sid ).ToString( "D3" ) + "_" + j.ToString( "D3" );
+                    string soundId = int.Parse( sid ).ToString( "D3" ) + "_" + j.ToString( "D3" );
 
                     // The markup is written already escaped because it sits inside XML text;
                     // SpecialChars runs after the XSLT and works on the escaped form.
-                    string ayatLink = " &lt;a class='ayatNumber' title='Слушать айат на арабском' href='" + aid_ +
-                        ".mp3'&gt;&lt;span class='ayatNumber' id='" + aid_ + "'&gt;" +
+                    string ayatLink = " &lt;a class='ayatNumber' title='Слушать айат на арабском' href='" + soundId +
+                        ".mp3'&gt;&lt;span class='ayatNumber' id='" + soundId + "'&gt;" +
                         new string( aidc, 0, n ) + "&lt;/span&gt;&lt;/a&gt;";
 
                     sb.Insert( m0, ayatLink );
@@ -224,11 +224,11 @@ namespace Koran
 
                 writer.Flush();
 
-                string ptr = sb.ToString();
-                ptr = textsArabRegex.Replace( ptr, "<ayat>1</ayat> <header_text>$1</header_text> <header_text_arab>$2</header_text_arab>" );
+                string headerXml = sb.ToString();
+                headerXml = textsArabRegex.Replace( headerXml, "<ayat>1</ayat> <header_text>$1</header_text> <header_text_arab>$2</header_text_arab>" );
                 // Every "<ayat>1</ayat>" in the output is replaced, including the <ayat> element
                 // inside the bookmark markup added above.
-                output = output.Replace( "<ayat>1</ayat>", ptr );
+                output = output.Replace( "<ayat>1</ayat>", headerXml );
             }
 
             writer.Close();
@@ -251,7 +251,7 @@ namespace Koran
             output = commentRegex.Replace( output, " &lt;a title='Открыть комментарий $2' href='popup.html?cid=$1'&gt;&lt;img src='images/info.gif'/&gt;&lt;/a&gt;" );
 
             // расставл джуз и хизб
-            output = jushzbRegex.Replace( output, "&amp;nbsp;&lt;span class='juz'&gt;$1-й джуз&lt;/span&gt; &lt;span class='hizb' &gt;$2-й хизб&lt;/span&gt;" );
+            output = juzHizbRegex.Replace( output, "&amp;nbsp;&lt;span class='juz'&gt;$1-й джуз&lt;/span&gt; &lt;span class='hizb' &gt;$2-й хизб&lt;/span&gt;" );
             // Runs after the combined juz and hizb pattern, so a "[JUZ_n,HIZB_m]" marker is not
             // also caught as a plain hizb.
             output = hizbRegex.Replace( output, "&amp;nbsp;&lt;span class='hizb'&gt;$1-й хизб&lt;/span&gt;" );
@@ -320,13 +320,13 @@ namespace Koran
 
             DataRow dr = dt.Rows[0];
 
-            int ayat = 0;
-            int pgnum = Convert.ToInt32( aid );
+            int pageEnd = 0;
+            int ayat = Convert.ToInt32( aid );
 
             for( int i = 0; i < dr.Table.Columns.Count; i++ )
             {
-                ayat += Convert.ToInt32( dr["page" + ( i + 1 )] );
-                if( ayat >= pgnum )
+                pageEnd += Convert.ToInt32( dr["page" + ( i + 1 )] );
+                if( pageEnd >= ayat )
                     return ( i + 1 ).ToString();
             }
 
@@ -336,8 +336,8 @@ namespace Koran
 
         public static string GetSurasListHtml()
         {
-            Regex rgx1 = new Regex( @"(<name_full>.*)\[COMMENT_(0*([0-9]+[a-z]?))\](.*</name_full>)", RegexOptions.Compiled );
-            Regex rgx2 = new Regex( @"(<number>.*)\[COMMENT_(0*([0-9]+[a-z]?))\](.*</number>)", RegexOptions.Compiled );
+            Regex suraCommentNameRegex = new Regex( @"(<name_full>.*)\[COMMENT_(0*([0-9]+[a-z]?))\](.*</name_full>)", RegexOptions.Compiled );
+            Regex suraCommentNumberRegex = new Regex( @"(<number>.*)\[COMMENT_(0*([0-9]+[a-z]?))\](.*</number>)", RegexOptions.Compiled );
             StringBuilder sb = new StringBuilder();
             StringWriter writer = new StringWriter( sb );
 
@@ -353,8 +353,8 @@ namespace Koran
             string output = sb.ToString();
             output = SuraContents.FixArabic( output );
             output = SuraContents.SpecialChars( output );
-            output = rgx1.Replace( output, "$1$4<comment>$2</comment><shortcomment>$3</shortcomment>" );
-            output = rgx2.Replace( output, "$1$4<ncomment>$2</ncomment><shortncomment>$3</shortncomment>" );
+            output = suraCommentNameRegex.Replace( output, "$1$4<comment>$2</comment><shortcomment>$3</shortcomment>" );
+            output = suraCommentNumberRegex.Replace( output, "$1$4<ncomment>$2</ncomment><shortncomment>$3</shortncomment>" );
 
             XslCompiledTransform transform = new XslCompiledTransform();
             transform.Load( PathHelper.MapPath( @"html\suras_toc.xslt" ) );
@@ -375,7 +375,7 @@ namespace Koran
 
         public static string GetSurasMenuHtml()
         {
-            Regex rgx1 = new Regex( @"(<name_full>.*)\[COMMENT_(0*([0-9]+[a-z]?))\](.*</name_full>)", RegexOptions.Compiled );
+            Regex suraCommentNameRegex = new Regex( @"(<name_full>.*)\[COMMENT_(0*([0-9]+[a-z]?))\](.*</name_full>)", RegexOptions.Compiled );
             StringBuilder sb = new StringBuilder();
             StringWriter writer = new StringWriter( sb );
 
@@ -391,7 +391,7 @@ namespace Koran
             string output = sb.ToString();
             output = SuraContents.SpecialChars( output );
             // The menu drops the comment marker from the name and keeps the text around it.
-            output = rgx1.Replace( output, "$1$4" );
+            output = suraCommentNameRegex.Replace( output, "$1$4" );
 
             XslCompiledTransform transform = new XslCompiledTransform();
             transform.Load( PathHelper.MapPath( @"html\suras_list.xslt" ) );
