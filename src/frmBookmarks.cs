@@ -602,11 +602,11 @@ namespace Koran
             for (int i = 0; i < s_count; i++)
             {
                 TreeNode s_node = source.Nodes[i];
-                // link is true when the source node is a group. Groups with equal names merge
+                // Groups with equal names merge
                 // recursively, compared exactly and case-sensitively. A link, or a group whose
                 // name clashes with a node of the other kind, is dropped. New groups go after the
                 // target's last group; new links go at the end.
-                bool link = IsGroup(s_node);
+                bool s_group = IsGroup(s_node);
 
                 int t_count = target.Nodes.Count;
                 int insertPos = 0;
@@ -622,14 +622,14 @@ namespace Koran
 
                     if (t_node.Text == s_node.Text)
                     {
-                        if (group && link)
+                        if (group && s_group)
                              MergeNodes(t_node, s_node);
                         break;
                     }
                 }
 
                 if (t_index == t_count)
-                    target.Nodes.Insert(link ? insertPos : t_count, s_node);
+                    target.Nodes.Insert(s_group ? insertPos : t_count, s_node);
             }
         }
 
