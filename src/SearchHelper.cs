@@ -346,25 +346,25 @@ namespace Koran
 		/// </summary>
 		public static string GetCurrentResultHtml()
 		{
-			string k = "";
+			string html = "";
 			int i = _index;
 
 			if (i < SurasData.found)
 			{
 				i = SurasData.MatchIndex(i);
 				int sid = i + 1;
-				k = Suras.GetSuraContentHtml(sid.ToString(), "0", "0", false).Html;
-				k = HighlightHtml(k);
-				k += string.Format("<div class='searchKoranLinks'>Перейти к <a href='sura.html?sid={0}'>С. {0}</a></div>", sid);
+				html = Suras.GetSuraContentHtml(sid.ToString(), "0", "0", false).Html;
+				html = HighlightHtml(html);
+				html += string.Format("<div class='searchKoranLinks'>Перейти к <a href='sura.html?sid={0}'>С. {0}</a></div>", sid);
 			}
 			else if ((i = i - SurasData.found) < AyatsData.found)
 			{
 				i = AyatsData.MatchIndex(i);
 				string sid = AyatsData.sura[i].ToString();
 				string aid = AyatsData.ayat[i].ToString();
-				k = Suras.GetSuraContentHtml(sid, aid, "0", false).Html;
-				k = HighlightHtml(k);
-				k += string.Format("<div class='searchKoranLinks'>Перейти к <a href='sura.html?sid={0}&scrollto={1}'>С. {0}, ст. {1}</a></div>", sid, aid);
+				html = Suras.GetSuraContentHtml(sid, aid, "0", false).Html;
+				html = HighlightHtml(html);
+				html += string.Format("<div class='searchKoranLinks'>Перейти к <a href='sura.html?sid={0}&scrollto={1}'>С. {0}, ст. {1}</a></div>", sid, aid);
 			}
 			else if ((i = i - AyatsData.found) < KoranCommentsData.found)
 			{
@@ -372,37 +372,37 @@ namespace Koran
 				string cid = KoranCommentsData.number[i];
 				string sid = KoranCommentsData.sura[i].ToString();
 				string aid = KoranCommentsData.ayat[i].ToString();
-				k = Comments.GetCommentHtml(cid, false);
-				k = HighlightHtml(k);
-				k = string.Format("<div class='searchCommentTitle'>Комментарий <a class='bookmark' href='bookmarks.xml%3Fcid={0}' title='Создать закладку' onFocus='this.blur();'>&nbsp;{1}&nbsp;</a></div><div class='searchCommentText'>{2}</div>", cid, Comments.FormatUICid(cid), k);
+				html = Comments.GetCommentHtml(cid, false);
+				html = HighlightHtml(html);
+				html = string.Format("<div class='searchCommentTitle'>Комментарий <a class='bookmark' href='bookmarks.xml%3Fcid={0}' title='Создать закладку' onFocus='this.blur();'>&nbsp;{1}&nbsp;</a></div><div class='searchCommentText'>{2}</div>", cid, Comments.FormatUICid(cid), html);
 				if (aid == "0")
-					k += string.Format("<div class='searchCommentLinks'>Данный комментарий относится к заголовку <a href='popup.html?sid={0}&aid={1}'>С. {0}</a> (быстрый просмотр), перейти к <a href='sura.html?sid={0}'>С. {0}</a></div>", sid, aid);
+					html += string.Format("<div class='searchCommentLinks'>Данный комментарий относится к заголовку <a href='popup.html?sid={0}&aid={1}'>С. {0}</a> (быстрый просмотр), перейти к <a href='sura.html?sid={0}'>С. {0}</a></div>", sid, aid);
 				else
-					k += string.Format("<div class='searchCommentLinks'>Данный комментарий относится к <a href='popup.html?sid={0}&aid={1}'>С. {0}, ст. {1}</a> (быстрый просмотр), перейти к <a href='sura.html?sid={0}&scrollto={1}'>С. {0}, ст. {1}</a></div>", sid, aid);
+					html += string.Format("<div class='searchCommentLinks'>Данный комментарий относится к <a href='popup.html?sid={0}&aid={1}'>С. {0}, ст. {1}</a> (быстрый просмотр), перейти к <a href='sura.html?sid={0}&scrollto={1}'>С. {0}, ст. {1}</a></div>", sid, aid);
 			}
 			else if ((i = i - KoranCommentsData.found) < HadithsData.found)
 			{
 				i = HadithsData.MatchIndex(i);
 				// Hadith numbers start at 1, so the match index is shifted by one.
 				int hid = i + 1;
-				k = Hadiths.GetHadithDataHtml(hid.ToString(), true, false);
-				k = HighlightHtml(k);
-				k = string.Format("<div class='searchHadithTitle'>Хадис <a class='bookmark' href='bookmarks.xml%3Fhid={0}' title='Создать закладку' onFocus='this.blur();'>&nbsp;{0}&nbsp;</a></div><div class='searchHadithText'>{1}</div>", hid, k);
+				html = Hadiths.GetHadithDataHtml(hid.ToString(), true, false);
+				html = HighlightHtml(html);
+				html = string.Format("<div class='searchHadithTitle'>Хадис <a class='bookmark' href='bookmarks.xml%3Fhid={0}' title='Создать закладку' onFocus='this.blur();'>&nbsp;{0}&nbsp;</a></div><div class='searchHadithText'>{1}</div>", hid, html);
 			}
 			else if ((i = i - HadithsData.found) < HadithsCommentsData.found)
 			{
 				i = HadithsCommentsData.MatchIndex(i);
 				string hid = HadithsCommentsData.hadith[i].ToString();
 				string cid = HadithsCommentsData.number[i].ToString();
-				k = Comments.GetCommentHtml(hid, cid, false);
-				k = HighlightHtml(k);
-				k = string.Format("<div class='searchCommentTitle'>Комментарий <a class='bookmark' href='bookmarks.xml%3Fhid={0}&cid={1}' title='Создать закладку' onFocus='this.blur();'>&nbsp;{1}&nbsp;</a></div><div class='searchCommentText'>{2}</div><div class='searchCommentLinks'>Данный комментарий относится к <a href='popup.html?hid={0}'>Хадису {0}</a></div>", hid, cid, k);
+				html = Comments.GetCommentHtml(hid, cid, false);
+				html = HighlightHtml(html);
+				html = string.Format("<div class='searchCommentTitle'>Комментарий <a class='bookmark' href='bookmarks.xml%3Fhid={0}&cid={1}' title='Создать закладку' onFocus='this.blur();'>&nbsp;{1}&nbsp;</a></div><div class='searchCommentText'>{2}</div><div class='searchCommentLinks'>Данный комментарий относится к <a href='popup.html?hid={0}'>Хадису {0}</a></div>", hid, cid, html);
 			}
 
-			if (k.Length > 0)
-				k = "<div id='searchData' class='scroll'>" + k + "</div>";
+			if (html.Length > 0)
+				html = "<div id='searchData' class='scroll'>" + html + "</div>";
 
-			return k;
+			return html;
 		}
 
 		public static string GetResultsListHtml()
