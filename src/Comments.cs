@@ -35,7 +35,7 @@ namespace Koran
 			}
 			else
 				return cid.TrimStart(trim_chars);
-		}// FormatCid()
+		}// FormatUICid()
 
 
 		/// <summary>
@@ -57,7 +57,7 @@ namespace Koran
 					(num_len < 2) ? "0" : "",
 					(num_len < 3) ? "0" : "",
 					cid);
-		}// FormatCid()
+		}// FormatDBCid()
 
 
 		/// <summary>

@@ -1787,7 +1787,7 @@ namespace Koran
 			CheckButton("btnSearchPrev", "buttonNextPrev", false);
 
 			HtmlElement stat_elem = browser.Document.GetElementById("tdSearchInfo");
-			stat_elem.InnerHtml = string.Format("<strong>Подождите немного...</strong>");
+			stat_elem.InnerHtml = "<strong>Подождите немного...</strong>";
 			browser.Invalidate(true);
 			browser.Update();
 

@@ -177,7 +177,7 @@ namespace Koran {
 
     private void browser_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e) {
       // Keys that KeysHelper.FilterKeys accepts become input keys and end handling here.
-      if((e.IsInputKey = KeysHelper.FilterKeys(e)) == true) return;
+      if(e.IsInputKey = KeysHelper.FilterKeys(e)) return;
       if(helper != null) {
         if(e.KeyCode == Keys.Escape) {
           // Shared flag: every popup with a query closes on its next tick; it is reset only when a
