@@ -34,7 +34,6 @@ namespace Koran
 		private frmBookmarks Bookmarks = null;		// панель закладок
 		private BookmarkAction Action;				// вид операции
 		private TreeNode HotNode = null;			// текущий узел
-		private bool CancelClose;					// отменить закрытие
 
 		/// <summary>
 		/// Освобождение ресурсов.
@@ -412,7 +411,6 @@ namespace Koran
 			Bookmarks = bookmarks;
 			Action = action;
 			HotNode = node;
-			CancelClose = false;
 			LastPath = "";
 
 			// TitleText is indexed by the BookmarkAction value, so both must keep the same order.
@@ -447,24 +445,12 @@ namespace Koran
 			
 			this.Icon = new Icon(this.GetType(), "koran.ico");
 
-			this.FormClosing += new FormClosingEventHandler(frmBookmarkDialog_FormClosing);
 			textName.TextChanged += new EventHandler(textName_TextChanged);
 			comboGroup.SelectedIndexChanged += new EventHandler(comboGroup_SelectedIndexChanged);
 			comboGroup.DrawItem += new DrawItemEventHandler(combo_DrawItem);
 			comboPosition.DrawItem += new DrawItemEventHandler(combo_DrawItem);
 			comboNode.DrawItem += new DrawItemEventHandler(combo_DrawItem);
 			buttonOK.Click += new EventHandler(buttonOK_Click);
-		}
-
-		/// <summary>
-		/// Событие закрытия формы.
-		/// </summary>
-		private void frmBookmarkDialog_FormClosing(object sender, FormClosingEventArgs e)
-		{
-			// The OK handler closes the form by setting DialogResult at its end (Mono raises
-			// FormClosing as soon as DialogResult is set), so a name that exists keeps it open.
-			e.Cancel = CancelClose;
-			CancelClose = false;
 		}
 
 		/// <summary>
@@ -622,6 +608,7 @@ namespace Koran
 
 				Bookmarks.SaveBookmarks(HotNode);
 			}
+			// The form closes only here, so a name that is taken keeps it open.
 			DialogResult = DialogResult.OK;
 		}
 	}
